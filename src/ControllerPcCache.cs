@@ -9,6 +9,7 @@ using DRAVEVIO.Robotics.Controllers.IOSystemDomain;
 using DRAVEVIO.Robotics.Controllers.MotionDomain;
 using DRAVEVIO.Robotics.Controllers.RapidDomain;
 using MechanicalUnit = DRAVEVIO.Robotics.Controllers.MotionDomain.MechanicalUnit;
+using String = System.String;
 
 namespace DRAVEVIO.Robotics.ScreenMaker.Controllers.PCSDK
 {

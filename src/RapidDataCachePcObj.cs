@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using DRAVEVIO.Robotics.Controllers.RapidDomain;
+using String = System.String;
 
 namespace DRAVEVIO.Robotics.ScreenMaker.Controllers.PCSDK
 {

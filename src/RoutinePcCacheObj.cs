@@ -1,5 +1,6 @@
 using System;
 using DRAVEVIO.Robotics.Controllers.RapidDomain;
+using String = System.String;
 
 namespace DRAVEVIO.Robotics.ScreenMaker.Controllers.PCSDK
 {

@@ -1,0 +1,10 @@
+using System;
+using System.Collections.Generic;
+
+namespace DRAVEVIO.Robotics.ScreenMaker.Controllers
+{
+    public interface INetScanner : IDisposable
+    {
+        List<IControllerCache> ScanControllers(Boolean includeRC, Boolean includeVC);
+    }
+}

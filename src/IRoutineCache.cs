@@ -1,0 +1,7 @@
+namespace DRAVEVIO.Robotics.ScreenMaker.Controllers
+{
+    public interface IRoutineCache : ICacheObj
+    {
+        bool HasParameters { get; }
+    }
+}

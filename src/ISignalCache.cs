@@ -1,0 +1,6 @@
+namespace DRAVEVIO.Robotics.ScreenMaker.Controllers
+{
+    public interface ISignalCache : ICacheObj
+    {
+    }
+}
