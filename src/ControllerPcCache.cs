@@ -517,10 +517,9 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Controllers.PCSDK
                 CachePcObj cacheObj;
                 CheckInit();
 
-                // The key has no task segment, so the first task loaded fills this entry and later
-                // calls with another task get the same cached list until Refresh. GetTask still
-                // runs first, so an unknown task throws even on a cache hit.
-                String key = $"{_controller.Name}/RAPID";
+                // Keyed by the task, so each task caches its own list. GetTask still runs first, so
+                // an unknown task throws even on a cache hit.
+                String key = $"{_controller.Name}/RAPID/{taskName}/SHARED_RAPIDDATAS";
 
                 if (taskName != String.Empty)
                 {

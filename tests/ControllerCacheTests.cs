@@ -123,10 +123,11 @@ public class ControllerCacheTests : IDisposable
     }
 
     [Fact]
-    public void GetSharedRapidData_GivesTheTasksPersistents()
+    public void GetSharedRapidData_GivesEachTaskItsOwnPersistents()
     {
         IControllerCache controller = Connect("VC_PaintCell");
         Assert.Equal(new[] {"nCount", "nSpeeds", "tGun", "wBooth"}, Names(controller.GetSharedRapidData("T_ROB1")));
+        Assert.Equal(new[] {"nParts", "pDrop"}, Names(controller.GetSharedRapidData("T_ROB2")));
         Assert.Throws<ArgumentNullException>(() => controller.GetSharedRapidData(""));
     }
 
