@@ -143,29 +143,30 @@ namespace DRAVEVIO.Robotics.Controllers.RapidDomain
             _folder = folder;
         }
 
-        public Module[] GetModules() => Directory.GetFiles(_folder, "*.mod")
-            .OrderBy(file => file, StringComparer.Ordinal).Select(file => new Module(file)).ToArray();
+        private IEnumerable<string> ModuleFiles() => Directory.GetFiles(_folder, "*.mod").OrderBy(file => file, StringComparer.Ordinal);
+
+        public Module[] GetModules() => ModuleFiles().Select(file => new Module(file)).ToArray();
 
         /// <summary>
         /// A Block or Scope search gives the module-level data of all the task's modules.
         /// </summary>
         public RapidSymbol[] SearchRapidSymbol(RapidSymbolSearchProperties properties, string dataType, string name) =>
-            RapidSymbol.Search(GetModules().SelectMany(module => RapidSource.Read(module.File).Data), properties, dataType, name);
+            RapidSymbol.Search(ModuleFiles().SelectMany(file => RapidSource.Read(file).Data), properties, dataType, name);
     }
 
     public class Module : SDKControllerBoundBase, IRapidSymbol
     {
-        internal readonly string File;
+        private readonly string _file;
 
         internal Module(string file) : base(RapidSource.Read(file).Name)
         {
-            File = file;
+            _file = file;
         }
 
-        public Routine[] GetRoutines() => RapidSource.Read(File).Routines.Select(routine => new Routine(File, routine.Name)).ToArray();
+        public Routine[] GetRoutines() => RapidSource.Read(_file).Routines.Select(routine => new Routine(_file, routine.Name)).ToArray();
 
         public RapidSymbol[] SearchRapidSymbol(RapidSymbolSearchProperties properties, string dataType, string name) =>
-            RapidSymbol.Search(RapidSource.Read(File).Data, properties, dataType, name);
+            RapidSymbol.Search(RapidSource.Read(_file).Data, properties, dataType, name);
     }
 
     public class Routine : SDKControllerBoundBase, IRapidSymbol
