@@ -170,7 +170,7 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Controllers.PCSDK
         public event ConnectionChangedEventHandler ConnectionChanged;
 
         /// <summary>
-        /// Unhooks the SDK event and drops the controller, after which CheckInit throws.
+        /// Unhooks the SDK event, disposes and drops the controller, after which CheckInit throws.
         /// _isDisposed also releases any thread still pumping in Controller_ConnectionChanged.
         /// </summary>
         public void Dispose()
@@ -180,6 +180,7 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Controllers.PCSDK
             if (_controller != null)
             {
                 _controller.ConnectionChanged -= Controller_ConnectionChanged;
+                _controller.Dispose();
                 _controller = null;
                 _connected = false;
             }

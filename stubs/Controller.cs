@@ -90,7 +90,7 @@ namespace DRAVEVIO.Robotics.Controllers
         public Guid SystemId { get; }
     }
 
-    public class Controller
+    public class Controller : IDisposable
     {
         private readonly string _folder;
 
@@ -150,6 +150,13 @@ namespace DRAVEVIO.Robotics.Controllers
             Thread thread = new Thread(() => ConnectionChanged?.Invoke(this, new ConnectionChangedEventArgs(connected)));
             thread.Start();
             thread.Join();
+        }
+
+        /// <summary>
+        /// Holds no connection of its own: every call reads the folder anew, so nothing is left to release.
+        /// </summary>
+        public void Dispose()
+        {
         }
     }
 
