@@ -121,7 +121,7 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Controllers.PCSDK
             _ = _controller.State;
         }
 
-        #region Controller_ConnectionChaanged
+        #region Controller_ConnectionChanged
 
         /// <summary>
         /// The SDK raises this on its own thread. The handler is marshalled through a throwaway
@@ -163,7 +163,7 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Controllers.PCSDK
             ConnectionChanged?.Invoke(sender, e);
         }
 
-        #endregion Controller_ConnectionChaanged
+        #endregion Controller_ConnectionChanged
 
         #region IControllerCache implementation
 
@@ -324,13 +324,13 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Controllers.PCSDK
             }
         }
 
-        private void IncludeSignals(List<ICacheObj> cashData, SignalCollection commonSignals, IOFilterTypes filter)
+        private void IncludeSignals(List<ICacheObj> cacheData, SignalCollection commonSignals, IOFilterTypes filter)
         {
-            foreach (Signal scig in _controller.IOSystem.GetSignals(filter))
+            foreach (Signal signal in _controller.IOSystem.GetSignals(filter))
             {
                 // A signal is flagged common when it also appears in the IOFilterTypes.Common
                 // collection.
-                cashData.Add(new SignalPcObj(scig, commonSignals.Contains(scig), filter));
+                cacheData.Add(new SignalPcObj(signal, commonSignals.Contains(signal), filter));
             }
         }
 
@@ -345,19 +345,19 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Controllers.PCSDK
 
                 if (data == null)
                 {
-                    List<ICacheObj> cashData = new List<ICacheObj>();
+                    List<ICacheObj> cacheData = new List<ICacheObj>();
                     SignalCollection commonSignals = _controller.IOSystem.GetSignals(IOFilterTypes.Common);
                     // One pass per direction and kind, so the list order is digital, group,
                     // analog, with inputs before outputs in each. The filter passed in later
                     // becomes the signal's Filters text.
-                    IncludeSignals(cashData, commonSignals, IOFilterTypes.Input | IOFilterTypes.Digital);
-                    IncludeSignals(cashData, commonSignals, IOFilterTypes.Output | IOFilterTypes.Digital);
-                    IncludeSignals(cashData, commonSignals, IOFilterTypes.Input | IOFilterTypes.Group);
-                    IncludeSignals(cashData, commonSignals, IOFilterTypes.Output | IOFilterTypes.Group);
-                    IncludeSignals(cashData, commonSignals, IOFilterTypes.Input | IOFilterTypes.Analog);
-                    IncludeSignals(cashData, commonSignals, IOFilterTypes.Output | IOFilterTypes.Analog);
-                    RegisterData(key, cashData);
-                    data = cashData.ToArray();
+                    IncludeSignals(cacheData, commonSignals, IOFilterTypes.Input | IOFilterTypes.Digital);
+                    IncludeSignals(cacheData, commonSignals, IOFilterTypes.Output | IOFilterTypes.Digital);
+                    IncludeSignals(cacheData, commonSignals, IOFilterTypes.Input | IOFilterTypes.Group);
+                    IncludeSignals(cacheData, commonSignals, IOFilterTypes.Output | IOFilterTypes.Group);
+                    IncludeSignals(cacheData, commonSignals, IOFilterTypes.Input | IOFilterTypes.Analog);
+                    IncludeSignals(cacheData, commonSignals, IOFilterTypes.Output | IOFilterTypes.Analog);
+                    RegisterData(key, cacheData);
+                    data = cacheData.ToArray();
                 }
                 return data;
             }
@@ -374,9 +374,9 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Controllers.PCSDK
 
                 if (data == null)
                 {
-                    List<ICacheObj> cashData = _controller.Rapid.GetTasks().Select(t => new CachePcObj(t)).Cast<ICacheObj>().ToList();
-                    RegisterData(key, cashData);
-                    data = cashData.ToArray();
+                    List<ICacheObj> cacheData = _controller.Rapid.GetTasks().Select(t => new CachePcObj(t)).Cast<ICacheObj>().ToList();
+                    RegisterData(key, cacheData);
+                    data = cacheData.ToArray();
                 }
 
                 return data;
@@ -414,14 +414,14 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Controllers.PCSDK
 
                 if (data == null)
                 {
-                    List<ICacheObj> cashData = ((Task) ((CachePcObj) GetTask(taskName)).Tag).GetModules().Select(module => new CachePcObj(module)).Cast<ICacheObj>()
+                    List<ICacheObj> cacheData = ((Task) ((CachePcObj) GetTask(taskName)).Tag).GetModules().Select(module => new CachePcObj(module)).Cast<ICacheObj>()
                         .ToList();
                     // Sorted by ordinal name through CachePcObj.CompareTo. Tasks and routines keep
                     // controller order.
-                    cashData.Sort();
+                    cacheData.Sort();
 
-                    RegisterData(key, cashData);
-                    data = cashData.ToArray();
+                    RegisterData(key, cacheData);
+                    data = cacheData.ToArray();
                 }
 
                 return data;
@@ -481,12 +481,12 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Controllers.PCSDK
                     _searchProps.Recursive = false;
                     _searchProps.SearchMethod = SymbolSearchMethod.Block;
 
-                    List<ICacheObj> cashData =
+                    List<ICacheObj> cacheData =
                         ((IRapidSymbol) cachePcObj.Tag).SearchRapidSymbol(_searchProps, string.Empty, String.Empty)
                             .Select(symbol => new RapidDataCachePcObj(symbol)).Cast<ICacheObj>().ToList();
 
-                    RegisterData(key, cashData);
-                    data = cashData.ToArray();
+                    RegisterData(key, cacheData);
+                    data = cacheData.ToArray();
                 }
 
                 return data;
@@ -536,13 +536,13 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Controllers.PCSDK
                 if (data == null)
                 {
                     // One search per supported type name, flattened in _supportedDataTypes order.
-                    List<ICacheObj> cashData = _supportedDataTypes
+                    List<ICacheObj> cacheData = _supportedDataTypes
                         .SelectMany(dataType => ((IRapidSymbol) cacheObj.Tag)
                             .SearchRapidSymbol(_searchProperties, dataType, String.Empty), (dataType, symbol) => new RapidDataCachePcObj(symbol)).Cast
                         <ICacheObj>().ToList();
 
-                    RegisterData(key, cashData);
-                    data = cashData.ToArray();
+                    RegisterData(key, cacheData);
+                    data = cacheData.ToArray();
                 }
 
                 return data;
@@ -560,11 +560,11 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Controllers.PCSDK
 
                 if (data == null)
                 {
-                    List<ICacheObj> cashData = ((DRAVEVIO.Robotics.Controllers.RapidDomain.Module) ((CachePcObj) GetModule(taskName, moduleName)).Tag).GetRoutines().Select(
+                    List<ICacheObj> cacheData = ((DRAVEVIO.Robotics.Controllers.RapidDomain.Module) ((CachePcObj) GetModule(taskName, moduleName)).Tag).GetRoutines().Select(
                         routine => new RoutinePcCacheObj(routine)).Cast<ICacheObj>().ToList();
 
-                    RegisterData(key, cashData);
-                    data = cashData.ToArray();
+                    RegisterData(key, cacheData);
+                    data = cacheData.ToArray();
                 }
 
                 return data;
@@ -599,13 +599,13 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Controllers.PCSDK
 
                 if (data == null)
                 {
-                    List<ICacheObj> cashData = new List<ICacheObj>();
+                    List<ICacheObj> cacheData = new List<ICacheObj>();
                     foreach (MechanicalUnit unit in _controller.MotionSystem.MechanicalUnits)
                     {
-                        cashData.Add(new MechanicalUnitCache(unit));
+                        cacheData.Add(new MechanicalUnitCache(unit));
                     }
-                    RegisterData(key, cashData);
-                    data = cashData.ToArray();
+                    RegisterData(key, cacheData);
+                    data = cacheData.ToArray();
                 }
                 return data;
             }
