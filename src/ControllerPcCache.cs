@@ -729,17 +729,16 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Controllers.PCSDK
                 {
                     Domain domSys =
                         _controller.Configuration.Domains[_controller.Configuration.Domains.IndexOf("SYS")];
-                    var innerGetCfg =
+                    var hiddenFlags =
                                 domSys.Types[domSys.Types.IndexOf("CAB_TASK_MODULES")].GetInstances()
                                     .Select(inst => new
                                                 {
                                                     inst,
-                                                    getAttribute = inst.GetAttribute("ModName")
+                                                    modName = inst.GetAttribute("ModName")
                                                 })
-                                    .Where(t => (t.getAttribute != null) && t.getAttribute.ToString() == moduleName)
-                                    .Select(t => Convert.ToBoolean(t.inst.GetAttribute("Hidden")))
-                                        .Select(hiddenAttribute => hiddenAttribute);
-                    if (innerGetCfg.Any())
+                                    .Where(t => (t.modName != null) && t.modName.ToString() == moduleName)
+                                    .Select(t => Convert.ToBoolean(t.inst.GetAttribute("Hidden")));
+                    if (hiddenFlags.Any())
                     {
                         result = true;
                     }
