@@ -32,7 +32,7 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Controllers.PCSDK
         /// has no member of that name, and the later GetValue or Invoke calls then throw.
         /// </summary>
         internal static readonly PropertyInfo PiTypeBlockUrl;
-        internal static readonly MethodInfo PiGetArrayDimensions;
+        internal static readonly MethodInfo MiGetArrayDimensions;
 
         private readonly Dictionary<string, List<ICacheObj>> _cacheData = new Dictionary<string, List<ICacheObj>>();
         /// <summary>
@@ -82,7 +82,7 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Controllers.PCSDK
         {
             PiTypeBlockUrl =
                 typeof(RapidSymbol).GetProperty("TypeBlockUrl", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-            PiGetArrayDimensions =
+            MiGetArrayDimensions =
                 typeof(RapidSymbol).GetMethod("GetArrayDimensions", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
         }
 

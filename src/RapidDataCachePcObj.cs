@@ -47,7 +47,7 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Controllers.PCSDK
         /// Invoked on every access, never cached. IsArray treats null or zero length as a
         /// non-array.
         /// </summary>
-        public int[] Dimensions => (int[]) ControllerPcCache.PiGetArrayDimensions.Invoke(Tag, null);
+        public int[] Dimensions => (int[]) ControllerPcCache.MiGetArrayDimensions.Invoke(Tag, null);
 
         public Boolean IsArray
         {
