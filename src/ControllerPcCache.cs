@@ -687,7 +687,7 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Controllers.PCSDK
             {
                 //return back attributes to ReadOnly if it was necessary
                 String remoteFullPath = System.IO.Path.Combine(systemPath, localFileName);
-                if ((System.IO.File.Exists(remoteFullPath)) & wasReadOnly && ((attributes & System.IO.FileAttributes.ReadOnly) > 0))
+                if (System.IO.File.Exists(remoteFullPath) && wasReadOnly && ((attributes & System.IO.FileAttributes.ReadOnly) > 0))
                 {
                     System.IO.File.SetAttributes(remoteFullPath, attributes);
                 }
