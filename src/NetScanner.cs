@@ -27,24 +27,24 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Controllers.PCSDK
                 if (_netScanner != null)
                 {
                     _netScanner.Scan();
-                    NetworkScannerSearchCriterias serchcriteria = 0;
+                    NetworkScannerSearchCriterias searchCriteria = 0;
 
                     if (includeRC)
                     {
-                        serchcriteria |= NetworkScannerSearchCriterias.Real;
+                        searchCriteria |= NetworkScannerSearchCriterias.Real;
                     }
 
                     if (includeVC)
                     {
-                        serchcriteria |= NetworkScannerSearchCriterias.Virtual;
+                        searchCriteria |= NetworkScannerSearchCriterias.Virtual;
                     }
 
-                    if (serchcriteria == 0)
+                    if (searchCriteria == 0)
                     {
                         return ctrls;
                     }
 
-                    foreach (ControllerInfo info in _netScanner.GetControllers(serchcriteria))
+                    foreach (ControllerInfo info in _netScanner.GetControllers(searchCriteria))
                     {
                         ctrls.Add(new ControllerPcCache(info));
                     }

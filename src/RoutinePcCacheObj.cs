@@ -14,9 +14,9 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Controllers.PCSDK
         {
             RapidSymbolSearchProperties searchProp =
                 new RapidSymbolSearchProperties(SymbolSearchMethod.Block, SymbolTypes.Parameter);
-            RapidSymbol[] arPar = routine.SearchRapidSymbol(searchProp, String.Empty, String.Empty);
+            RapidSymbol[] parameters = routine.SearchRapidSymbol(searchProp, String.Empty, String.Empty);
 
-            HasParameters = ((arPar != null) && (arPar.Length > 0));
+            HasParameters = ((parameters != null) && (parameters.Length > 0));
         }
 
         public bool HasParameters { get; }

@@ -56,11 +56,10 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Controllers.PCSDK
                 if (_filters == null)
                 {
                     _filters = new List<String>();
-                    IOFilterTypes filterType = _signalType;
                     // A flags enum's ToString joins names with ", ". For example, Input | Digital
                     // gives "Input, Digital", which becomes the list "Input", "Digital", plus
                     // "Common" when _common is set.
-                    String[] filters = filterType.ToString().Split(new [] {','});
+                    String[] filters = _signalType.ToString().Split(new [] {','});
 
                     foreach (String filter in filters)
                     {
