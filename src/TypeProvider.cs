@@ -9,7 +9,7 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Controllers.PCSDK
 {
     public class TypeProvider : ITypeProvider
     {
-        #region Build_In_Types
+        #region Built_In_Types
 
         private static Dictionary<string, ITypeWrap> _builtInTypes = null;
 
@@ -24,47 +24,45 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Controllers.PCSDK
             {
                 lock (typeof(TypeProvider))
                 {
+                    if (_builtInTypes == null)
                     {
-                        if (_builtInTypes == null)
-                        {
-                            _builtInTypes = new Dictionary<string, ITypeWrap>();
-                            TypeWrap tw;
-                            // Each key must be unique, because Dictionary.Add throws on a
-                            // duplicate. The key is the RapidType passed here, not the SDK class
-                            // name.
-                            tw = new TypeWrap(this, "Rapid/bool", new Bool());
-                            _builtInTypes.Add(tw.RapidType, tw);
-                            tw = new TypeWrap(this, "Rapid/confdata", new ConfData());
-                            _builtInTypes.Add(tw.RapidType, tw);
-                            tw = new TypeWrap(this, "Rapid/dnum", new Dnum());
-                            _builtInTypes.Add(tw.RapidType, tw);
-                            tw = new TypeWrap(this, "Rapid/extjoint", new ExtJoint());
-                            _builtInTypes.Add(tw.RapidType, tw);
-                            tw = new TypeWrap(this, "Rapid/jointtarget", new JointTarget());
-                            _builtInTypes.Add(tw.RapidType, tw);
-                            tw = new TypeWrap(this, "Rapid/loaddata", new LoadData());
-                            _builtInTypes.Add(tw.RapidType, tw);
-                            tw = new TypeWrap(this, "Rapid/num", new Num());
-                            _builtInTypes.Add(tw.RapidType, tw);
-                            tw = new TypeWrap(this, "Rapid/orient", new Orient());
-                            _builtInTypes.Add(tw.RapidType, tw);
-                            tw = new TypeWrap(this, "Rapid/pos", new Pos());
-                            _builtInTypes.Add(tw.RapidType, tw);
-                            tw = new TypeWrap(this, "Rapid/pose", new Pose());
-                            _builtInTypes.Add(tw.RapidType, tw);
-                            tw = new TypeWrap(this, "Rapid/robjoint", new RobJoint());
-                            _builtInTypes.Add(tw.RapidType, tw);
-                            tw = new TypeWrap(this, "Rapid/robtarget", new RobTarget());
-                            _builtInTypes.Add(tw.RapidType, tw);
-                            tw = new TypeWrap(this, "Rapid/string", new DRAVEVIO.Robotics.Controllers.RapidDomain.String());
-                            _builtInTypes.Add(tw.RapidType, tw);
-                            tw = new TypeWrap(this, "Rapid/tooldata", new ToolData());
-                            _builtInTypes.Add(tw.RapidType, tw);
-                            tw = new TypeWrap(this, "Rapid/wobjdata", new WobjData());
-                            _builtInTypes.Add(tw.RapidType, tw);
-                        }
-                        return _builtInTypes;
+                        _builtInTypes = new Dictionary<string, ITypeWrap>();
+                        TypeWrap tw;
+                        // Each key must be unique, because Dictionary.Add throws on a
+                        // duplicate. The key is the RapidType passed here, not the SDK class
+                        // name.
+                        tw = new TypeWrap(this, "Rapid/bool", new Bool());
+                        _builtInTypes.Add(tw.RapidType, tw);
+                        tw = new TypeWrap(this, "Rapid/confdata", new ConfData());
+                        _builtInTypes.Add(tw.RapidType, tw);
+                        tw = new TypeWrap(this, "Rapid/dnum", new Dnum());
+                        _builtInTypes.Add(tw.RapidType, tw);
+                        tw = new TypeWrap(this, "Rapid/extjoint", new ExtJoint());
+                        _builtInTypes.Add(tw.RapidType, tw);
+                        tw = new TypeWrap(this, "Rapid/jointtarget", new JointTarget());
+                        _builtInTypes.Add(tw.RapidType, tw);
+                        tw = new TypeWrap(this, "Rapid/loaddata", new LoadData());
+                        _builtInTypes.Add(tw.RapidType, tw);
+                        tw = new TypeWrap(this, "Rapid/num", new Num());
+                        _builtInTypes.Add(tw.RapidType, tw);
+                        tw = new TypeWrap(this, "Rapid/orient", new Orient());
+                        _builtInTypes.Add(tw.RapidType, tw);
+                        tw = new TypeWrap(this, "Rapid/pos", new Pos());
+                        _builtInTypes.Add(tw.RapidType, tw);
+                        tw = new TypeWrap(this, "Rapid/pose", new Pose());
+                        _builtInTypes.Add(tw.RapidType, tw);
+                        tw = new TypeWrap(this, "Rapid/robjoint", new RobJoint());
+                        _builtInTypes.Add(tw.RapidType, tw);
+                        tw = new TypeWrap(this, "Rapid/robtarget", new RobTarget());
+                        _builtInTypes.Add(tw.RapidType, tw);
+                        tw = new TypeWrap(this, "Rapid/string", new DRAVEVIO.Robotics.Controllers.RapidDomain.String());
+                        _builtInTypes.Add(tw.RapidType, tw);
+                        tw = new TypeWrap(this, "Rapid/tooldata", new ToolData());
+                        _builtInTypes.Add(tw.RapidType, tw);
+                        tw = new TypeWrap(this, "Rapid/wobjdata", new WobjData());
+                        _builtInTypes.Add(tw.RapidType, tw);
                     }
+                    return _builtInTypes;
                 }
             }
         }
@@ -119,8 +117,8 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Controllers.PCSDK
 
             if (dataType.IndexOf('.') != -1)
             {
-                string[] argv = dataType.Split(new char[] { '.' });
-                dataType = argv[argv.Length - 1];
+                string[] parts = dataType.Split(new char[] { '.' });
+                dataType = parts[parts.Length - 1];
             }
 
             string rapidType = string.Format("Rapid/{0}", dataType.ToLower());
@@ -128,7 +126,7 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Controllers.PCSDK
             ITypeWrap typeWrap;
 
             if (this.BuiltInTypes.TryGetValue(rapidType, out typeWrap))
-                return this.BuiltInTypes[rapidType];
+                return typeWrap;
 
             // Any name that is not one of the built-in keys ends here, including names from the
             // controller argument, which is never read.
