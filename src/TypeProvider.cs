@@ -243,7 +243,7 @@ namespace DRAVEVIO.Robotics.ScreenMaker.Controllers.PCSDK
             return base.GetHashCode();
         }
         #endregion
-        #region ITypeInfo_Members
+        #region ITypeWrap_Members
         /// <summary>
         /// Gets the RAPID type.
         /// </summary>
